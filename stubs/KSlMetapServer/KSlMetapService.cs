@@ -107,7 +107,7 @@ namespace KSlMetapServer
         {
             Log("AS_GetRecords", ProviderName, CommandText);
             var sql = CommandText == "" ? "SELECT * FROM " + Quote(ProviderName) : CommandText;
-            var table = Run(sql, Params ?? new object[0], reader => Table(reader, Count));
+            var table = Run(sql, Values(Params), reader => Table(reader, Count));
             RecsOut = table.Rows.Count;
             return Packet(table);
         }

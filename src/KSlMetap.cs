@@ -523,10 +523,11 @@ namespace KSlMetapBD
 
         /// <summary>
         /// The values are kept so that InicializaServer can build the same channel again. Each call
-        /// replaces the channel in use.
+        /// releases the channel in use and replaces it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
+            Dispose();
             g_valueA = valueA;
             g_valueB = valueB;
             com = new ServiceWrapper<ServiceReference.IKSlMetapWCF>(valueA, valueB).Channel;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KSlMetapBD;
@@ -180,6 +181,7 @@ namespace KSlMetapBD.Tests
             Sql("CREATE TABLE reconexion (id INTEGER)");
             Sql("INSERT INTO reconexion VALUES (@p1)", 7);
 
+            var replaced = (IClientChannel)typeof(KSlMetap).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
             host.Close();
             host = Program.Start(port);
             object Params = "";
@@ -188,6 +190,7 @@ namespace KSlMetapBD.Tests
             var printed = Printed(() => client.AS_GetRecords("reconexion", -1, out recs, 0, "", ref Params, ref owner));
             Assert.Equal(1, recs);
             Assert.Contains("ProgramLogin ana", printed);
+            Assert.Equal(CommunicationState.Closed, replaced.State);
 
             host.Close();
             host = Program.Start(port);

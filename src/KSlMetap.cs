@@ -284,18 +284,17 @@ namespace KSlMetapBD
             }
             catch (CommunicationException ex)
             {
-                // Connection failures during sign-in do not throw. They return 0 with the error
-                // text. InicializaServer treats only 1 as failure, so a 0 from here lets it
-                // continue.
+                // Connection failures during sign-in do not throw. They return 1, a failed
+                // sign-in, with the error text, which InicializaServer raises.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -512,7 +511,7 @@ namespace KSlMetapBD
         /// <summary>
         /// Rebuilds the channel from the last endpoint values and signs in again with the last
         /// login data. It depends on earlier calls to Set_Appserver and ProgramLogin. A login
-        /// result of 1 is taken as failure and raised with the server's error text.
+        /// result of 1 is taken as failure and raised with its error text.
         /// </summary>
         private void InicializaServer()
         {

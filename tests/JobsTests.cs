@@ -93,6 +93,10 @@ namespace KSlMetapBD.Tests
 
             Assert.Equal(1, SignIn("ana", "", out dataOut, out error));
             Assert.Equal("Usuario y clave son obligatorios", error);
+
+            host.Close();
+            Assert.Equal(1, SignIn("ana", "clave", out dataOut, out error));
+            Assert.NotEmpty(error);
         }
 
         [Fact]

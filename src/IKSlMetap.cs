@@ -13,6 +13,7 @@ namespace KSlMetapBD
 
         /// <summary>
         /// Must be called before any other member, because it creates the channel they all use.
+        /// valueA is the application server's host and valueB its port.
         /// </summary>
         void Set_Appserver(string valueA, string valueB);
 

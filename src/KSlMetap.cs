@@ -12,8 +12,8 @@ namespace KSlMetapBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// Rows go through the AppServer interface. A null result becomes DBNull.Value so the COM
@@ -515,7 +515,7 @@ namespace KSlMetapBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -527,8 +527,8 @@ namespace KSlMetapBD
         public void Set_Appserver(string valueA, string valueB)
         {
             Dispose();
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             com = new ServiceWrapper<ServiceReference.IKSlMetapWCF>(valueA, valueB).Channel;
         }
 

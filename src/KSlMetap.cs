@@ -420,8 +420,7 @@ namespace KSlMetapBD
             {
                 var dIn = (object[])pDataIN;
 
-                var retorno = com.GenerarRMT(dIn);
-                return retorno;
+                return com.GenerarRMT(dIn);
             }
             catch (FaultException ex)
             {
